@@ -1,7 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using TalvoDor.SmartGlyc.Database.SQLiteUtlis;
 using TalvoDor.SmartGlyc.Language;
-using TalvoDor.SmartGlyc.Heart;
 using TalvoDor.SmartGlyc.Models;
 using TalvoDor.SmartGlyc.Models.Database;
 using TalvoDor.SmartGlyc.Models.FontEnd;
@@ -138,13 +137,13 @@ namespace TalvoDor.SmartGlyc.Controllers
                     .BorderColor(Colors.Grey.Medium)
                     .Padding(8);
 
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_SerialNumber);
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Time);
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Glucose);
+                    header.Cell().Element(headerCellStyle).Text(lang.Number);
+                    header.Cell().Element(headerCellStyle).Text(lang.DateTime);
+                    header.Cell().Element(headerCellStyle).Text(lang.BloodSugarValue);
                     header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Insulin);
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Tag);
+                    header.Cell().Element(headerCellStyle).Text(lang.Flag);
                     header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Carb);
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Note);
+                    header.Cell().Element(headerCellStyle).Text(lang.Note);
                     header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Device);
                 });
 
@@ -180,13 +179,13 @@ namespace TalvoDor.SmartGlyc.Controllers
                     .BorderColor(Colors.Grey.Medium)
                     .Padding(8);
 
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_SerialNumber);
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Time);
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Glucose);
+                    header.Cell().Element(headerCellStyle).Text(lang.Number);
+                    header.Cell().Element(headerCellStyle).Text(lang.DateTime);
+                    header.Cell().Element(headerCellStyle).Text(lang.BloodSugarValue);
                     header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Insulin);
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Tag);
+                    header.Cell().Element(headerCellStyle).Text(lang.Flag);
                     header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Carb);
-                    header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Note);
+                    header.Cell().Element(headerCellStyle).Text(lang.Note);
                     header.Cell().Element(headerCellStyle).Text(lang.HeaderCell_Device);
                 });
 
@@ -225,6 +224,7 @@ namespace TalvoDor.SmartGlyc.Controllers
         /// differs from width and height, the drawing is cropped or leaves transparent margins, so
         /// pass the size from GetSvgDimensions.
         /// </summary>
+        [NonAction]
         public byte[] ConvertSvgToPng(string svgString, int width, int height)
         {
             SKSvg svg = new SKSvg();

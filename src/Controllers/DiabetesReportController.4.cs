@@ -1,8 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using TalvoDor.SmartGlyc.Language;
 using TalvoDor.SmartGlyc.Models.Database;
-using TalvoDor.SmartGlyc.Models.Database.Controllers;
-using TalvoDor.SmartGlyc.Models.Report;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;

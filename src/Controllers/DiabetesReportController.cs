@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Authorization;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
-using Avalonia.Controls.Shapes;
 using Svg.Skia;
 using SkiaSharp;
 using TalvoDor.SmartGlyc.Database.SQLiteUtlis;

@@ -1,7 +1,6 @@
 using Svg.Skia;
 using SkiaSharp;
 using TalvoDor.SmartGlyc.Database.SQLiteUtlis;
-using TalvoDor.SmartGlyc.Libs;
 using TalvoDor.SmartGlyc.Models.Database;
 using TalvoDor.SmartGlyc.Models.FontEnd;
 using TalvoDor.SmartGlyc.Language;
@@ -10,7 +9,6 @@ using Microsoft.AspNetCore.StaticFiles;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
-using TalvoDor.SmartGlyc.Jsons;
 using Microsoft.AspNetCore.Authorization;
 
 namespace TalvoDor.SmartGlyc.Controllers
@@ -139,11 +137,11 @@ namespace TalvoDor.SmartGlyc.Controllers
                 //--------------------------------------------
                 data.Header(header =>
                 {
-                    header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom(0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.Index}").FontSize(9).SemiBold();
+                    header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom(0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.Number}").FontSize(9).SemiBold();
                     header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom(0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.Date}").FontSize(9).SemiBold();
-                    header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom(0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.Window}").FontSize(9).SemiBold();
+                    header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom(0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.Flag}").FontSize(9).SemiBold();
                     header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom( 0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.Time}").FontSize(9).SemiBold();
-                    header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom( 0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.Value}").FontSize(9).SemiBold();
+                    header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom( 0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.BloodSugarValue}").FontSize(9).SemiBold();
                     header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom( 0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.Unit}").FontSize(9).SemiBold();
                     header.Cell().Background(Colors.Grey.Lighten4).BorderLeft(0.5f).BorderBottom( 0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).AlignMiddle().AlignCenter().PaddingVertical(4).ShowOnce().Text($"{lang.Note}").FontSize(9).SemiBold();
                 });
@@ -168,13 +166,13 @@ namespace TalvoDor.SmartGlyc.Controllers
                         Color = Colors.Red.Darken1;
 
                     // 判斷標籤
-                    string WindowString = lang.NoLabel;
+                    string WindowString = lang.NoFlag;
 
                     int Time = int.Parse(item.Houre.ToString("00") + item.Minute.ToString("00"));
 
                     // 早餐前
                     if (Time >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", "")))
-                        WindowString = lang.BreakfastBefore;
+                        WindowString = lang.BreakfastBeforce;
 
                     // 早餐後
                     else if (Time >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", "")))
@@ -182,7 +180,7 @@ namespace TalvoDor.SmartGlyc.Controllers
 
                     // 午餐前
                     else if (Time >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.LunchBeforeEndTime.Replace(":", "")))
-                        WindowString = lang.LunchBefore;
+                        WindowString = lang.LunchBeforce;
 
                     // 午餐後
                     else if (Time >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.LunchAfterEndTime.Replace(":", "")))
@@ -190,7 +188,7 @@ namespace TalvoDor.SmartGlyc.Controllers
 
                     // 晚餐前
                     else if (Time >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", "")))
-                        WindowString = lang.DinnerBefore;
+                        WindowString = lang.DinnerBeforce;
 
                     // 晚餐後
                     else if (Time >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.DinnerAfterEndTime.Replace(":", "")))
@@ -198,7 +196,7 @@ namespace TalvoDor.SmartGlyc.Controllers
 
                     // 睡覺
                     else if (Time >= int.Parse(_User.NightStartTime.Replace(":", "")) && Time <= int.Parse(_User.NightEndTime.Replace(":", "")))
-                        WindowString = lang.Night;
+                        WindowString = lang.SleepBeforce;
 
                     // 建立表格
                     data.Cell().Background(Colors.White).BorderLeft(0.5f).BorderBottom(0.31f).Border(0.25f).BorderColor(Colors.Grey.Medium).PaddingVertical(4).AlignCenter().Text($"{count}").FontSize(9).SemiBold();
@@ -240,11 +238,11 @@ namespace TalvoDor.SmartGlyc.Controllers
                 //--------------------------------------------
                 tableObject.Header(header =>
                 {
-                    header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Index}").FontSize(8).SemiBold();
+                    header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Number}").FontSize(8).SemiBold();
                     header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Date}").FontSize(8).SemiBold();
-                    header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Value}").FontSize(8).SemiBold();
+                    header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.BloodSugarValue}").FontSize(8).SemiBold();
                     header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Unit}").FontSize(8).SemiBold();
-                    header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Window}").FontSize(8).SemiBold();
+                    header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Flag}").FontSize(8).SemiBold();
                 });
 
                 // 計算數量
@@ -260,13 +258,13 @@ namespace TalvoDor.SmartGlyc.Controllers
                     var time = item.Houre.ToString("00") + ":" + item.Minute.ToString("00");
 
                     // 判斷標籤
-                    string WindowString = lang.NoLabel;
+                    string WindowString = lang.NoFlag;
 
                     int Time = int.Parse(item.Houre.ToString("00") + item.Minute.ToString("00"));
 
                     // 早餐前
                     if (Time >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", "")))
-                        WindowString = lang.BreakfastBefore;
+                        WindowString = lang.BreakfastBeforce;
 
                     // 早餐後
                     else if (Time >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", "")))
@@ -274,7 +272,7 @@ namespace TalvoDor.SmartGlyc.Controllers
 
                     // 午餐前
                     else if (Time >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.LunchBeforeEndTime.Replace(":", "")))
-                        WindowString = lang.LunchBefore;
+                        WindowString = lang.LunchBeforce;
 
                     // 午餐後
                     else if (Time >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.LunchAfterEndTime.Replace(":", "")))
@@ -282,7 +280,7 @@ namespace TalvoDor.SmartGlyc.Controllers
 
                     // 晚餐前
                     else if (Time >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", "")))
-                        WindowString = lang.DinnerBefore;
+                        WindowString = lang.DinnerBeforce;
 
                     // 晚餐後
                     else if (Time >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.DinnerAfterEndTime.Replace(":", "")))
@@ -290,7 +288,7 @@ namespace TalvoDor.SmartGlyc.Controllers
 
                     // 睡覺
                     else if (Time >= int.Parse(_User.NightStartTime.Replace(":", "")) && Time <= int.Parse(_User.NightEndTime.Replace(":", "")))
-                        WindowString = lang.Night;
+                        WindowString = lang.SleepBeforce;
 
                     // 表格資料
                     tableObject.Cell().BorderBottom(1).AlignCenter().Text($"{count}").FontSize(8).SemiBold();
@@ -308,6 +306,7 @@ namespace TalvoDor.SmartGlyc.Controllers
         }
 
         // 轉換
+        [NonAction]
         public byte[] ConvertSvgToPng(string svgString, int width, int height)
         {
             // 轉換 SVG 成 SKPicture

@@ -6,7 +6,6 @@ using TalvoDor.SmartGlyc.Database;
 using TalvoDor.SmartGlyc.Models.Database;
 using TalvoDor.SmartGlyc.Models;
 using Newtonsoft.Json.Linq;
-using QuestPDF.Drawing;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
@@ -18,11 +17,9 @@ using System.Linq;
 
 namespace TalvoDor.SmartGlyc.Controllers
 {
-    [ApiController]
     [Authorize]
 
-    [Route("[controller]")]
-    public class PatientsDataController : ControllerBase
+    public partial class PatientsDataController : ControllerBase
     {
         #region Admin
         /// <summary>
@@ -149,12 +146,12 @@ namespace TalvoDor.SmartGlyc.Controllers
                             // 添加標題欄
                             table.Header(header =>
                             {
-                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Id);
-                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.MeasureTime);
-                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Value);
+                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Number);
+                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.DateTime);
+                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.BloodSugarValue);
                                 header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Unit);
-                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.BloodGlucoceLevel);
-                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.TargetRange);
+                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Status);
+                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Settings);
                                 header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Note);
                             });
                             // 填充表格数据

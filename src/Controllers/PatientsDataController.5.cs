@@ -1,10 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
-using TalvoDor.SmartGlyc.Constants;
-using TalvoDor.SmartGlyc.Interfaces;
 using TalvoDor.SmartGlyc.Language;
 using TalvoDor.SmartGlyc.Models;
-using TalvoDor.SmartGlyc.Models.Auth;
 using TalvoDor.SmartGlyc.Models.Database;
 using TalvoDor.SmartGlyc.Models.Mobile;
 using TalvoDor.SmartGlyc.Requests;
@@ -16,9 +13,7 @@ using QuestPDF.Infrastructure;
 
 namespace TalvoDor.SmartGlyc.Controllers
 {
-    [ApiController]
     [Authorize]
-    [Route("[controller]")]
     public partial class PatientsDataController : ControllerBase
     {
         [HttpPost("GetMeterData")]

@@ -103,5 +103,13 @@ namespace TalvoDor.SmartGlyc.Language
         public override string WeightUnit => "كجم";
         public override string Settings => "الإعدادات";
 
+
+        public override string Date => "التاريخ";
+        public override string Time => "الوقت";
+        public override string HeaderCell_Insulin => "الأنسولين";
+        public override string HeaderCell_Carb => "الكربوهيدرات";
+        public override string HeaderCell_Device => "الجهاز";
+        public override string GlicemicIndex => "مؤشر السكر";
+        public override string Period => "الفترة";
     }
 }

@@ -93,5 +93,13 @@ namespace TalvoDor.SmartGlyc.Language
         /// Settings label shared by all languages.
         /// </summary>
         public abstract string Settings { get; }
+
+        public abstract string Date { get; }
+        public abstract string Time { get; }
+        public abstract string HeaderCell_Insulin { get; }
+        public abstract string HeaderCell_Carb { get; }
+        public abstract string HeaderCell_Device { get; }
+        public abstract string GlicemicIndex { get; }
+        public abstract string Period { get; }
     }
 }

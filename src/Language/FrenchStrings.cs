@@ -135,5 +135,13 @@ namespace TalvoDor.SmartGlyc.Language
         public override string Settings => "Paramètres";
 
 
+
+        public override string Date => "Date";
+        public override string Time => "Heure";
+        public override string HeaderCell_Insulin => "Insuline";
+        public override string HeaderCell_Carb => "Glucides";
+        public override string HeaderCell_Device => "Appareil";
+        public override string GlicemicIndex => "Indice glycémique";
+        public override string Period => "Période";
     }
 }

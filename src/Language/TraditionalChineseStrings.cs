@@ -148,5 +148,13 @@ namespace TalvoDor.SmartGlyc.Language
         public override string Settings => "設定值";
 
 
+
+        public override string Date => "日期";
+        public override string Time => "時間";
+        public override string HeaderCell_Insulin => "胰島素";
+        public override string HeaderCell_Carb => "碳水化合物";
+        public override string HeaderCell_Device => "裝置";
+        public override string GlicemicIndex => "血糖指數";
+        public override string Period => "期間";
     }
 }
