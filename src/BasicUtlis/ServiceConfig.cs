@@ -7,6 +7,7 @@ namespace TalvoDor.SmartGlyc.BasicUtlis
     {
         public const int SYS_CONFIG_ID = 1;
 
-        public static string documentPath => Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "documents")).FullName;
+        // Appended by the export to the current directory.
+        public static string documentPath => "/" + Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "documents")).Name + "/";
     }
 }

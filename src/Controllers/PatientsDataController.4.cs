@@ -32,7 +32,6 @@ namespace TalvoDor.SmartGlyc.Controllers
         /// <param name="tags">要查詢的量測標籤陣列</param>
         /// <returns></returns>
         [Obsolete]
-        [Produces("application/pdf")]
         [HttpGet("ByDateRange/{patientID}/{queryMode}/{queryDays}/{startDate}/{endDate}/{tags}")]
         public async Task<IActionResult> Get_PatientsData(string patientID, string queryMode, int queryDays, string startDate, string endDate, string tags,string unit_title = "mg/dL")
         {
@@ -150,6 +149,7 @@ namespace TalvoDor.SmartGlyc.Controllers
                                 header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.DateTime);
                                 header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.BloodSugarValue);
                                 header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Unit);
+                                header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Flag);
                                 header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Status);
                                 header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Settings);
                                 header.Cell().Padding(5).Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Text(lang.Note);
