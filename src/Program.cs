@@ -7,7 +7,8 @@ using TalvoDor.SmartGlyc.Hubs.Module.Auth;
 
 var builder = WebApplication.CreateBuilder(args);
 
-builder.Services.AddControllers();
+// The models' strings are not nullable-annotated: a missing one binds as null, not as a 400.
+builder.Services.AddControllers(o => o.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true);
 builder.Services.AddSignalR();
 builder.Services.AddSingleton<IModule, AuthModule>();
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme).AddJwtBearer(options =>

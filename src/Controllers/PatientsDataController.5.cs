@@ -209,6 +209,15 @@ namespace TalvoDor.SmartGlyc.Controllers
                                 header.Cell().Border(1).BorderColor(Colors.Grey.Medium).Padding(5).Text($"{lang.Settings}").Bold();
                                 header.Cell().Border(1).BorderColor(Colors.Grey.Medium).Padding(5).Text($"{lang.Note}").Bold();
                             });
+
+                            //Table rows: one per result
+                            foreach (var r in meterResults)
+                            {
+                                foreach (var text in new[] { $"{r.ID}", r.Datetime, $"{r.Value}", r.Unit, r.Flag, r.Status, r.Settings, r.Note })
+                                {
+                                    table.Cell().Border(1).BorderColor(Colors.Grey.Medium).Padding(5).Text($"{text}");
+                                }
+                            }
                             #endregion
                         });
                     });

@@ -135,5 +135,10 @@ namespace TalvoDor.SmartGlyc.Models.Database
         /// </summary>
         [Column("config_unit")]
         public string ConfigUnit { get; set; }
+        /// <summary>
+        /// The average of the patient's readings in the system unit, stored by the mobile API's SaveBulkData.
+        /// </summary>
+        [Column("blood_glucose_avg")]
+        public double BloodGlucoseAvg { get; set; }
     }
 }

@@ -43,5 +43,35 @@ namespace TalvoDor.SmartGlyc.Models.Database
         public string Unit { get; set; }
         [Column("note")]
         public string Note { get; set; }
+        /// <summary>
+        /// The meter that sent the reading (mobile API).
+        /// </summary>
+        [Column("device_id")]
+        public string? DeviceId { get; set; }
+        /// <summary>
+        /// The reading's time in Unix milliseconds, read from and written to Year through Minute in
+        /// server local time.
+        /// </summary>
+        [Ignore]
+        public long ReadingTimestamp
+        {
+            get => new DateTimeOffset(new DateTime(Year, Month, Day, Houre, Minute, 0)).ToUnixTimeMilliseconds();
+            set
+            {
+                var t = DateTimeOffset.FromUnixTimeMilliseconds(value).LocalDateTime;
+                (Year, Month, Day, Houre, Minute) = (t.Year, t.Month, t.Day, t.Hour, t.Minute);
+            }
+        }
+        [Ignore]
+        public string ReadingDateTimeString => new DateTime(Year, Month, Day, Houre, Minute, 0).ToString("yyyy-MM-dd HH:mm");
+        /// <summary>
+        /// Patient as text, "" when unset; nullable so that requests may leave it out.
+        /// </summary>
+        [Ignore]
+        public string? PatientId
+        {
+            get => Patient == 0 ? "" : Patient.ToString();
+            set => Patient = int.TryParse(value, out int patient) ? patient : 0;
+        }
     }
 }
