@@ -65,39 +65,47 @@ namespace TalvoDor.SmartGlyc.Controllers
                 if (inttime >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && inttime <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", ""))
                     && _Request.Tags.Contains("breakfast_beforce"))
                 {
+                    item.VirtualTag = lang.BreakfastBeforce;
                     data.Add(item);
                 }
                 else if (inttime >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && inttime <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", ""))
                     && _Request.Tags.Contains("breakfast_after"))
                 {
+                    item.VirtualTag = lang.BreakfastAfter;
                     data.Add(item);
                 }
                 else if (inttime >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && inttime <= int.Parse(_User.LunchBeforeEndTime.Replace(":", ""))
                     && _Request.Tags.Contains("lunch_beforce"))
                 {
+                    item.VirtualTag = lang.LunchBeforce;
                     data.Add(item);
                 }
                 else if (inttime >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && inttime <= int.Parse(_User.LunchAfterEndTime.Replace(":", ""))
                     && _Request.Tags.Contains("lunch_after"))
                 {
+                    item.VirtualTag = lang.LunchAfter;
                     data.Add(item);
                 }
                 else if (inttime >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && inttime <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", ""))
                     && _Request.Tags.Contains("dinner_beforce"))
                 {
+                    item.VirtualTag = lang.DinnerBeforce;
                     data.Add(item);
                 }
                 else if (inttime >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && inttime <= int.Parse(_User.DinnerAfterEndTime.Replace(":", ""))
                     && _Request.Tags.Contains("dinner_after"))
                 {
+                    item.VirtualTag = lang.DinnerAfter;
                     data.Add(item);
                 }
                 else if (inttime >= int.Parse(_User.NightStartTime.Replace(":", "")) && inttime <= int.Parse(_User.NightEndTime.Replace(":", ""))
                     && _Request.Tags.Contains("sleep"))
                 {
+                    item.VirtualTag = lang.SleepBeforce;
                     data.Add(item);
                 }else if (_Request.Tags.Contains("no_flag"))
                 {
+                    item.VirtualTag = lang.NoFlag;
                     data.Add(item);
                 }
             }

@@ -38,5 +38,20 @@ namespace TalvoDor.SmartGlyc.Controllers
                     .FontSize(6);
             }
         }
+
+        private BaseLanguageStrings lang => LanguageManager.Instance.Current;
+
+        /// <summary>
+        /// A bordered, padded table cell; the second form fills it with the given background.
+        /// </summary>
+        private static IContainer CellStyle(IContainer container)
+        {
+            return container.Border(1).BorderColor(Colors.Grey.Lighten1).Padding(3);
+        }
+
+        private static IContainer CellStyle(IContainer container, Color background)
+        {
+            return CellStyle(container.Background(background));
+        }
     }
 }

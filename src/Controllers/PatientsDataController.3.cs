@@ -227,8 +227,8 @@ namespace TalvoDor.SmartGlyc.Controllers
                     columns.RelativeColumn(2);
                     columns.RelativeColumn(1);
                     columns.RelativeColumn(1);
-                    columns.RelativeColumn(2.5f);
                     columns.RelativeColumn(1);
+                    columns.RelativeColumn(2.5f);
                 });
 
                 var lang = LanguageManager.Instance.Current;
@@ -240,6 +240,7 @@ namespace TalvoDor.SmartGlyc.Controllers
                 {
                     header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Number}").FontSize(8).SemiBold();
                     header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Date}").FontSize(8).SemiBold();
+                    header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Time}").FontSize(8).SemiBold();
                     header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.BloodSugarValue}").FontSize(8).SemiBold();
                     header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Unit}").FontSize(8).SemiBold();
                     header.Cell().BorderBottom(1).AlignCenter().ShowOnce().Text($"{lang.Flag}").FontSize(8).SemiBold();
@@ -293,6 +294,7 @@ namespace TalvoDor.SmartGlyc.Controllers
                     // 表格資料
                     tableObject.Cell().BorderBottom(1).AlignCenter().Text($"{count}").FontSize(8).SemiBold();
                     tableObject.Cell().BorderBottom(1).AlignCenter().Text($"{date}").FontSize(8).SemiBold();
+                    tableObject.Cell().BorderBottom(1).AlignCenter().Text($"{time}").FontSize(8).SemiBold();
                     tableObject.Cell().BorderBottom(1).AlignCenter().Text($"{item.Value}").FontSize(8).SemiBold();
                     tableObject.Cell().BorderBottom(1).AlignCenter().Text($"{item.Unit}").FontSize(8).SemiBold();
                     tableObject.Cell().BorderBottom(1).AlignCenter().Text($"{WindowString}").FontSize(8).SemiBold();

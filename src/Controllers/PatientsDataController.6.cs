@@ -4,6 +4,7 @@ using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using TalvoDor.SmartGlyc.BasicUtlis;
 using TalvoDor.SmartGlyc.Models.Database;
+using TalvoDor.SmartGlyc.Models.FontEnd;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
@@ -20,7 +21,7 @@ namespace TalvoDor.SmartGlyc.Controllers
         /// <summary>
         /// 產生血糖記錄報表的資料列
         /// </summary>
-        private void ComposeMeterDataTable(TableDescriptor table, IEnumerable<PatientsMeterData> data, Users _User, PatientsDataRequest _Request, SysConfig _SysConfig)
+        private void ComposeMeterDataTable(TableDescriptor table, IEnumerable<PatientsMeterData> data, Patients _User, RequestExportReport _Request, SystemConfig _SysConfig)
         {
             // Each kept reading fills exactly six cells, matching the column definition; a skipped
             // reading adds no cells, so rows stay aligned.

@@ -28,4 +28,15 @@ public class MeterData
     [Column("value")] public string Value { get; set; } = null!;
     [Column("unit")] public string Unit { get; set; } = null!;
     [Column("note")] public string Note { get; set; } = null!;
+    [Column("insulin")] public string? Insulin { get; set; }
+    [Column("carb")] public string? Carb { get; set; }
+    [Column("meter_model")] public string? MeterModel { get; set; }
+    /// <summary>
+    /// The reading's number, parsed from Value.
+    /// </summary>
+    [Ignore] public double Glucose => double.Parse(Value);
+    /// <summary>
+    /// Label of the meal slot the report puts the reading in; set by the report, not stored.
+    /// </summary>
+    [Ignore] public string? VirtualTag { get; set; }
 }

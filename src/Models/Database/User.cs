@@ -116,6 +116,13 @@ namespace TalvoDor.SmartGlyc.Models.Database
         [Column("over_range_max_limit")]
         public double OverRangeMaxLimit { get; set; }
         /// <summary>
+        /// The user's overall range, read from the over-range limits.
+        /// </summary>
+        [Ignore]
+        public double LowGlucose => OverRangeMinLimit;
+        [Ignore]
+        public double HighGlucose => OverRangeMaxLimit;
+        /// <summary>
         /// ConfigUnit names the unit the stored limits are expressed in.
         /// </summary>
         [Column("config_unit")]
