@@ -24,7 +24,7 @@ namespace TalvoDor.SmartGlyc.Language
 
         public override string Weight => "體重";
 
-        public override string DailyExerciseTime => "每⽇運動時間";
+        public override string DailyExerciseTime => "每日運動時間";
 
         public override string Age => "年齡";
 

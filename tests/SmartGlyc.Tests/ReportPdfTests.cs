@@ -80,7 +80,7 @@ namespace TalvoDor.SmartGlyc.Tests
             string Fill(string value)
             {
                 var word = page.GetWords().First(w => w.Text == value).BoundingBox.Centroid;
-                var path = page.ExperimentalAccess.Paths.Last(p => p.IsFilled && p.GetBoundingRectangle() is { } r && r.Left <= word.X && word.X <= r.Right && r.Bottom <= word.Y && word.Y <= r.Top);
+                var path = page.Paths.Last(p => p.IsFilled && p.GetBoundingRectangle() is { } r && r.Left <= word.X && word.X <= r.Right && r.Bottom <= word.Y && word.Y <= r.Top);
                 return path.FillColor!.ToRGBValues().ToString();
             }
             Assert.Equal(Fill("65"), Fill("200"));
