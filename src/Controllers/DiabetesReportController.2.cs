@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
+using TalvoDor.SmartGlyc.BasicUtlis;
 using TalvoDor.SmartGlyc.Database.SQLiteUtlis;
 using TalvoDor.SmartGlyc.Language;
 using TalvoDor.SmartGlyc.Models;
@@ -57,50 +58,57 @@ namespace TalvoDor.SmartGlyc.Controllers
                 // "0705", which is 705. Bounds without a leading zero, such as "7:05", give the
                 // same number.
                 int inttime = int.Parse(item.Houre.ToString("00") + item.Minute.ToString("00"));
-                // Each slot bound is a closed range on hhmm. A slot whose start is later than its
-                // end, such as a night slot that crosses midnight, never matches. A reading is
-                // checked against the slots in this order. Once its time falls in a slot whose tag
-                // was requested, the later slots are skipped, so a reading is added at most once.
+                // Each slot bound is a closed range on hhmm; the night slot may cross midnight. A
+                // reading is checked against the slots in this order. Once its time falls in a
+                // slot, the later slots are skipped, and the reading is added only if that slot's
+                // tag was requested, so it is added at most once.
                 // A bound that is not "HH:mm" or "H:mm" makes int.Parse throw.
-                if (inttime >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && inttime <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", ""))
-                    && _Request.Tags.Contains("breakfast_beforce"))
+                if (inttime >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && inttime <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("breakfast_beforce"))
+                        continue;
                     item.VirtualTag = lang.BreakfastBeforce;
                     data.Add(item);
                 }
-                else if (inttime >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && inttime <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", ""))
-                    && _Request.Tags.Contains("breakfast_after"))
+                else if (inttime >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && inttime <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("breakfast_after"))
+                        continue;
                     item.VirtualTag = lang.BreakfastAfter;
                     data.Add(item);
                 }
-                else if (inttime >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && inttime <= int.Parse(_User.LunchBeforeEndTime.Replace(":", ""))
-                    && _Request.Tags.Contains("lunch_beforce"))
+                else if (inttime >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && inttime <= int.Parse(_User.LunchBeforeEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("lunch_beforce"))
+                        continue;
                     item.VirtualTag = lang.LunchBeforce;
                     data.Add(item);
                 }
-                else if (inttime >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && inttime <= int.Parse(_User.LunchAfterEndTime.Replace(":", ""))
-                    && _Request.Tags.Contains("lunch_after"))
+                else if (inttime >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && inttime <= int.Parse(_User.LunchAfterEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("lunch_after"))
+                        continue;
                     item.VirtualTag = lang.LunchAfter;
                     data.Add(item);
                 }
-                else if (inttime >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && inttime <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", ""))
-                    && _Request.Tags.Contains("dinner_beforce"))
+                else if (inttime >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && inttime <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("dinner_beforce"))
+                        continue;
                     item.VirtualTag = lang.DinnerBeforce;
                     data.Add(item);
                 }
-                else if (inttime >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && inttime <= int.Parse(_User.DinnerAfterEndTime.Replace(":", ""))
-                    && _Request.Tags.Contains("dinner_after"))
+                else if (inttime >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && inttime <= int.Parse(_User.DinnerAfterEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("dinner_after"))
+                        continue;
                     item.VirtualTag = lang.DinnerAfter;
                     data.Add(item);
                 }
-                else if (inttime >= int.Parse(_User.NightStartTime.Replace(":", "")) && inttime <= int.Parse(_User.NightEndTime.Replace(":", ""))
-                    && _Request.Tags.Contains("sleep"))
+                else if (TimeSlot.Contains(inttime, _User.NightStartTime, _User.NightEndTime))
                 {
+                    if (!_Request.Tags.Contains("sleep"))
+                        continue;
                     item.VirtualTag = lang.SleepBeforce;
                     data.Add(item);
                 }else if (_Request.Tags.Contains("no_flag"))
@@ -235,7 +243,7 @@ namespace TalvoDor.SmartGlyc.Controllers
         [NonAction]
         public byte[] ConvertSvgToPng(string svgString, int width, int height)
         {
-            SKSvg svg = new SKSvg();
+            using SKSvg svg = new SKSvg();
             svg.FromSvg(svgString);
             SKPicture picture = svg.Picture;
 

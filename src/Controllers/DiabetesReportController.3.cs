@@ -80,10 +80,11 @@ namespace TalvoDor.SmartGlyc.Controllers
                     // The periods are tested in a fixed order. Both window ends are inclusive. A
                     // reading is shown only if its time falls in the window and the request's Tags
                     // include that period's tag. If the time fits but the tag is missing, the
-                    // reading falls through to the later windows and finally to "no_flag". Where
-                    // windows overlap, the earlier test wins.
-                    if (time >= int.Parse(gy._User.BreakfastBeforeStartTime.Replace(":", "")) && time <= int.Parse(gy._User.BreakfastBeforeEndTime.Replace(":", "")) && gy._Request.Tags.Contains("breakfast_beforce"))
+                    // reading is left out. Where windows overlap, the earlier test wins.
+                    if (time >= int.Parse(gy._User.BreakfastBeforeStartTime.Replace(":", "")) && time <= int.Parse(gy._User.BreakfastBeforeEndTime.Replace(":", "")))
                     {
+                        if (!gy._Request.Tags.Contains("breakfast_beforce"))
+                            continue;
                         // The first cell is the reading id.
                         IContainer idCell = table.Cell().Border(1f).BorderColor(Colors.Grey.Lighten1).Padding(3f);
                         idCell.Text(item.Id.ToString()).FontSize(6f);
@@ -127,8 +128,7 @@ namespace TalvoDor.SmartGlyc.Controllers
                         {
                             // A value above the maximum is high and a value below the minimum is
                             // low. A value exactly equal to either limit counts as normal. The
-                            // limits are compared in the report's unit, so they must be stored in
-                            // that unit.
+                            // limits were converted to the report's unit when the user was read.
                             if (outValue > gy._User.BreakfastBeforeMaxLimit)
                             {
                                 table.Cell().Border(1f).BorderColor(Colors.Grey.Lighten1).Background(Colors.Red.Lighten4)
@@ -166,8 +166,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     }
                     // After-breakfast readings use the same row layout, with the BreakfastAfter
                     // window and limits.
-                    if (time >= int.Parse(gy._User.BreakfastAfterStartTime.Replace(":", "")) && time <= int.Parse(gy._User.BreakfastAfterEndTime.Replace(":", "")) && gy._Request.Tags.Contains("breakfast_after"))
+                    if (time >= int.Parse(gy._User.BreakfastAfterStartTime.Replace(":", "")) && time <= int.Parse(gy._User.BreakfastAfterEndTime.Replace(":", "")))
                     {
+                        if (!gy._Request.Tags.Contains("breakfast_after"))
+                            continue;
                         IContainer idCell2 = table.Cell().Border(1f).BorderColor(Colors.Grey.Lighten1).Padding(3f);
                         idCell2.Text(item.Id.ToString()).FontSize(6f);
                         string DateTime3 = string.Empty;
@@ -230,8 +232,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         continue;
                     }
                     // Before-lunch readings use the LunchBefore window and limits.
-                    if (time >= int.Parse(gy._User.LunchBeforeStartTime.Replace(":", "")) && time <= int.Parse(gy._User.LunchBeforeEndTime.Replace(":", "")) && gy._Request.Tags.Contains("lunch_beforce"))
+                    if (time >= int.Parse(gy._User.LunchBeforeStartTime.Replace(":", "")) && time <= int.Parse(gy._User.LunchBeforeEndTime.Replace(":", "")))
                     {
+                        if (!gy._Request.Tags.Contains("lunch_beforce"))
+                            continue;
                         IContainer idCell3 = table.Cell().Border(1f).BorderColor(Colors.Grey.Lighten1).Padding(3f);
                         idCell3.Text(item.Id.ToString()).FontSize(6f);
                         string DateTime4 = string.Empty;
@@ -294,8 +298,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         continue;
                     }
                     // After-lunch readings use the LunchAfter window and limits.
-                    if (time >= int.Parse(gy._User.LunchAfterStartTime.Replace(":", "")) && time <= int.Parse(gy._User.LunchAfterEndTime.Replace(":", "")) && gy._Request.Tags.Contains("lunch_after"))
+                    if (time >= int.Parse(gy._User.LunchAfterStartTime.Replace(":", "")) && time <= int.Parse(gy._User.LunchAfterEndTime.Replace(":", "")))
                     {
+                        if (!gy._Request.Tags.Contains("lunch_after"))
+                            continue;
                         IContainer idCell4 = table.Cell().Border(1f).BorderColor(Colors.Grey.Lighten1).Padding(3f);
                         idCell4.Text(item.Id.ToString()).FontSize(6f);
                         string DateTime5 = string.Empty;
@@ -358,8 +364,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         continue;
                     }
                     // Before-dinner readings use the DinnerBefore window and limits.
-                    if (time >= int.Parse(gy._User.DinnerBeforeStartTime.Replace(":", "")) && time <= int.Parse(gy._User.DinnerBeforeEndTime.Replace(":", "")) && gy._Request.Tags.Contains("dinner_beforce"))
+                    if (time >= int.Parse(gy._User.DinnerBeforeStartTime.Replace(":", "")) && time <= int.Parse(gy._User.DinnerBeforeEndTime.Replace(":", "")))
                     {
+                        if (!gy._Request.Tags.Contains("dinner_beforce"))
+                            continue;
                         IContainer idCell5 = table.Cell().Border(1f).BorderColor(Colors.Grey.Lighten1).Padding(3f);
                         idCell5.Text(item.Id.ToString()).FontSize(6f);
                         string DateTime6 = string.Empty;
@@ -422,8 +430,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         continue;
                     }
                     // After-dinner readings use the DinnerAfter window and limits.
-                    if (time >= int.Parse(gy._User.DinnerAfterStartTime.Replace(":", "")) && time <= int.Parse(gy._User.DinnerAfterEndTime.Replace(":", "")) && gy._Request.Tags.Contains("dinner_after"))
+                    if (time >= int.Parse(gy._User.DinnerAfterStartTime.Replace(":", "")) && time <= int.Parse(gy._User.DinnerAfterEndTime.Replace(":", "")))
                     {
+                        if (!gy._Request.Tags.Contains("dinner_after"))
+                            continue;
                         IContainer idCell6 = table.Cell().Border(1f).BorderColor(Colors.Grey.Lighten1).Padding(3f);
                         idCell6.Text(item.Id.ToString()).FontSize(6f);
                         string DateTime7 = string.Empty;
@@ -487,8 +497,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     }
                     // Sleep readings use the Night window and limits and are labelled with
                     // SleepBeforce.
-                    if (time >= int.Parse(gy._User.NightStartTime.Replace(":", "")) && time <= int.Parse(gy._User.NightEndTime.Replace(":", "")) && gy._Request.Tags.Contains("sleep"))
+                    if (TimeSlot.Contains(time, gy._User.NightStartTime, gy._User.NightEndTime))
                     {
+                        if (!gy._Request.Tags.Contains("sleep"))
+                            continue;
                         IContainer idCell7 = table.Cell().Border(1f).BorderColor(Colors.Grey.Lighten1).Padding(3f);
                         idCell7.Text(item.Id.ToString()).FontSize(6f);
                         string DateTime8 = string.Empty;
@@ -550,7 +562,7 @@ namespace TalvoDor.SmartGlyc.Controllers
                         }
                         continue;
                     }
-                    // This catches any reading that no requested period placed. It applies only
+                    // This catches any reading that lies in no period. It applies only
                     // when "no_flag" is requested; otherwise the reading is left out. The flag
                     // uses the OverRange limits instead of a period's limits.
                     if (gy._Request.Tags.Contains("no_flag"))

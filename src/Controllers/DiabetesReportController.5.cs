@@ -48,9 +48,9 @@ namespace TalvoDor.SmartGlyc.Controllers
 
                      header.Cell().Element(HeaderCellStyle).Text("Id").FontSize(9).Bold();
                      header.Cell().Element(HeaderCellStyle).Text("Time").FontSize(9).Bold();
-                     header.Cell().Element(HeaderCellStyle).Text("Flag").FontSize(9).Bold();
                      header.Cell().Element(HeaderCellStyle).Text("Value").FontSize(9).Bold();
                      header.Cell().Element(HeaderCellStyle).Text("Unit").FontSize(9).Bold();
+                     header.Cell().Element(HeaderCellStyle).Text("Flag").FontSize(9).Bold();
                      header.Cell().Element(HeaderCellStyle).Text("").FontSize(9).Bold();
                  });
 
@@ -106,11 +106,12 @@ namespace TalvoDor.SmartGlyc.Controllers
                 int Hour = int.Parse(row.Houre.ToString("00") + row.Minute.ToString("00"));
 
                 // The configured "HH:mm" strings are turned into the same HHMM form by removing
-                // the colon, so "07:30" becomes 730. Both ends are inclusive. A row is only taken
-                // here if its tag was requested. Otherwise it is tested against the later periods
-                // and may end up under no_flag.
-                if (Hour >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && Hour <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", "")) && _Request.Tags.Contains("breakfast_beforce"))
+                // the colon, so "07:30" becomes 730. Both ends are inclusive. A row in this period
+                // is left out unless its tag was requested.
+                if (Hour >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && Hour <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("breakfast_beforce"))
+                        continue;
                     table.Cell().Element(CellStyle).Text(row.Id.ToString()).FontSize(6);
 
                     string DateTimeString = string.Empty;
@@ -135,8 +136,8 @@ namespace TalvoDor.SmartGlyc.Controllers
                     table.Cell().Element(CellStyle).Text(lang.BreakfastBeforce).FontSize(6);
 
                     // The converted value is turned to text and parsed back before it is compared.
-                    // The limits are compared against this converted value, so they must be in the
-                    // report unit.
+                    // The limits, converted to the report unit when the user was read, are compared
+                    // against this converted value.
                     if (double.TryParse(UnitConverter.Converter(_SysConfig.Unit, row.Unit, double.Parse(row.Value)).ToString(),  out double Value_))
                     {
                         // A value exactly equal to a limit counts as normal. Only values strictly
@@ -167,8 +168,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                 }
                 // The same rule applies as for breakfast before, using the breakfast-after window,
                 // tag and limits. This is reached only if the row did not go to an earlier period.
-                if (Hour >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && Hour <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", "")) && _Request.Tags.Contains("breakfast_after"))
+                if (Hour >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && Hour <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("breakfast_after"))
+                        continue;
                     table.Cell().Element(CellStyle).Text(row.Id.ToString()).FontSize(6);
 
                     string DateTimeString = string.Empty;
@@ -211,8 +214,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                 }
                 // Lunch before is matched the same way. The tag string is compared exactly, so the
                 // request must send this spelling.
-                if (Hour >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && Hour <= int.Parse(_User.LunchBeforeEndTime.Replace(":", "")) && _Request.Tags.Contains("lunch_beforce"))
+                if (Hour >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && Hour <= int.Parse(_User.LunchBeforeEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("lunch_beforce"))
+                        continue;
                     table.Cell().Element(CellStyle).Text(row.Id.ToString()).FontSize(6);
 
                     string DateTimeString = string.Empty;
@@ -254,8 +259,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     continue;
                 }
                 // Lunch after is matched the same way, with its own window and limits.
-                if (Hour >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && Hour <= int.Parse(_User.LunchAfterEndTime.Replace(":", "")) && _Request.Tags.Contains("lunch_after"))
+                if (Hour >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && Hour <= int.Parse(_User.LunchAfterEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("lunch_after"))
+                        continue;
                     table.Cell().Element(CellStyle).Text(row.Id.ToString()).FontSize(6);
 
                     string DateTimeString = string.Empty;
@@ -297,8 +304,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     continue;
                 }
                 // Dinner before is matched the same way, with its own window and limits.
-                if (Hour >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && Hour <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", "")) && _Request.Tags.Contains("dinner_beforce"))
+                if (Hour >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && Hour <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("dinner_beforce"))
+                        continue;
                     table.Cell().Element(CellStyle).Text(row.Id.ToString()).FontSize(6);
 
                     string DateTimeString = string.Empty;
@@ -340,8 +349,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     continue;
                 }
                 // Dinner after is matched the same way, with its own window and limits.
-                if (Hour >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && Hour <= int.Parse(_User.DinnerAfterEndTime.Replace(":", "")) && _Request.Tags.Contains("dinner_after"))
+                if (Hour >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && Hour <= int.Parse(_User.DinnerAfterEndTime.Replace(":", "")))
                 {
+                    if (!_Request.Tags.Contains("dinner_after"))
+                        continue;
                     table.Cell().Element(CellStyle).Text(row.Id.ToString()).FontSize(6);
 
                     string DateTimeString = string.Empty;
@@ -382,10 +393,11 @@ namespace TalvoDor.SmartGlyc.Controllers
 
                     continue;
                 }
-                // The sleep window is compared with the same inclusive start <= time <= end test
-                // as the meal periods, using the night limits.
-                if (Hour >= int.Parse(_User.NightStartTime.Replace(":", "")) && Hour <= int.Parse(_User.NightEndTime.Replace(":", "")) && _Request.Tags.Contains("sleep"))
+                // The sleep window may run across midnight, and uses the night limits.
+                if (TimeSlot.Contains(Hour, _User.NightStartTime, _User.NightEndTime))
                 {
+                    if (!_Request.Tags.Contains("sleep"))
+                        continue;
                     table.Cell().Element(CellStyle).Text(row.Id.ToString()).FontSize(6);
 
                     string DateTimeString = string.Empty;
@@ -427,7 +439,7 @@ namespace TalvoDor.SmartGlyc.Controllers
                     continue;
                 }
 
-                // This is the fallback for readings that matched no requested period. It uses the
+                // This is the fallback for readings that lie in no period. It uses the
                 // over-range limits instead of a period's limits. If "no_flag" is not requested,
                 // such readings are left out of the table entirely.
                 if (_Request.Tags.Contains("no_flag"))

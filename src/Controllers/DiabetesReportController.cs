@@ -51,9 +51,11 @@ namespace TalvoDor.SmartGlyc.Controllers
             // callbacks (ComposeHeader, ComposeStatisticsSection) take only an IContainer and read
             // this state from the instance. They must be set before Document.Create runs.
             _SysConfig = config;
+            // The tables compare the limits with readings converted to the system unit.
+            user.ConvertLimits(config.Unit);
             _User = user;
             _Request = request;
-            // Sets the shared LanguageManager singleton. Every lang lookup during this render,
+            // Sets this request's language in LanguageManager. Every lang lookup during this render,
             // including those inside the compose callbacks, reads
             // LanguageManager.Instance.Current, so this must come first.
             languageManager.SetLanguage(request.Language);

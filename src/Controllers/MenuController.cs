@@ -21,14 +21,17 @@ namespace TalvoDor.SmartGlyc.Controllers
         /// </summary>
         [HttpGet]
         [Authorize]
-        public List<Item> Get()
+        public ActionResult<List<Item>> Get()
         {
             string username = this.User.Identity?.Name;
 
             // The username comes from the authenticated identity, and the query is parameterized
-            // with it. If no matching row exists, FirstOrDefault yields null and the IsAdmin check
-            // below throws.
+            // with it. If no matching row exists, the caller gets 401.
             Models.Database.User user_info = ConfigDBConnection.Query<Models.Database.User>("SELECT * FROM \"user\" WHERE username = ?", username).FirstOrDefault();
+            if (user_info == null)
+            {
+                return Unauthorized();
+            }
 
             List<Item> _menus = new List<Item> { };
 

@@ -31,7 +31,7 @@ public partial class PatientsDataController : ControllerBase
             // ComposeStatisticsSection and GetMeterData take no arguments and read them from
             // there.
             _PatientID = id;
-            var user = ConfigDBConnection.Query<Patients>("SELECT * FROM \"patients\" WHERE id = ?", id)
+            var user = ConfigDBConnection.Query<Patients>("SELECT * FROM \"patients\" WHERE id = ? AND \"create\" = ?", id, CallerId())
                 .FirstOrDefault();
             if (user == null)
             {

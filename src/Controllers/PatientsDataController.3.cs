@@ -1,5 +1,6 @@
 using Svg.Skia;
 using SkiaSharp;
+using TalvoDor.SmartGlyc.BasicUtlis;
 using TalvoDor.SmartGlyc.Database.SQLiteUtlis;
 using TalvoDor.SmartGlyc.Models.Database;
 using TalvoDor.SmartGlyc.Models.FontEnd;
@@ -69,32 +70,60 @@ namespace TalvoDor.SmartGlyc.Controllers
                 var Time = int.Parse(item.Houre.ToString("00") + item.Minute.ToString("00"));
 
                 // 早餐前
-                if (Time >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", "")) && _Request.Tags.Contains("breakfast_beforce"))
+                if (Time >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", "")))
+                {
+                    if (!_Request.Tags.Contains("breakfast_beforce"))
+                        continue;
                     SortData.Add(item);
+                }
 
                 // 早餐後
-                else if (Time >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", "")) && _Request.Tags.Contains("breakfast_after"))
+                else if (Time >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", "")))
+                {
+                    if (!_Request.Tags.Contains("breakfast_after"))
+                        continue;
                     SortData.Add(item);
+                }
 
                 // 午餐前
-                else if (Time >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.LunchBeforeEndTime.Replace(":", "")) && _Request.Tags.Contains("lunch_beforce"))
+                else if (Time >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.LunchBeforeEndTime.Replace(":", "")))
+                {
+                    if (!_Request.Tags.Contains("lunch_beforce"))
+                        continue;
                     SortData.Add(item);
+                }
 
                 // 午餐後
-                else if (Time >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.LunchAfterEndTime.Replace(":", "")) && _Request.Tags.Contains("lunch_after"))
+                else if (Time >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.LunchAfterEndTime.Replace(":", "")))
+                {
+                    if (!_Request.Tags.Contains("lunch_after"))
+                        continue;
                     SortData.Add(item);
+                }
 
                 // 晚餐前
-                else if (Time >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", "")) && _Request.Tags.Contains("dinner_beforce"))
+                else if (Time >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && Time <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", "")))
+                {
+                    if (!_Request.Tags.Contains("dinner_beforce"))
+                        continue;
                     SortData.Add(item);
+                }
 
                 // 晚餐後
-                else if (Time >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.DinnerAfterEndTime.Replace(":", "")) && _Request.Tags.Contains("dinner_after"))
+                else if (Time >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && Time <= int.Parse(_User.DinnerAfterEndTime.Replace(":", "")))
+                {
+                    if (!_Request.Tags.Contains("dinner_after"))
+                        continue;
                     SortData.Add(item);
+                }
 
                 // 睡覺
-                else if (Time >= int.Parse(_User.NightStartTime.Replace(":", "")) && Time <= int.Parse(_User.NightEndTime.Replace(":", "")) && _Request.Tags.Contains("sleep"))
+                else if (TimeSlot.Contains(Time, _User.NightStartTime, _User.NightEndTime))
+                {
+                    if (!_Request.Tags.Contains("sleep"))
+                        continue;
                     SortData.Add(item);
+                }
 
                 // 無設定
                 else if (_Request.Tags.Contains("no_flag"))
@@ -122,7 +151,6 @@ namespace TalvoDor.SmartGlyc.Controllers
                 {
                     columns.ConstantColumn(35);
                     columns.RelativeColumn(2);
-                    columns.RelativeColumn(1);
                     columns.RelativeColumn(1);
                     columns.RelativeColumn(1);
                     columns.RelativeColumn(1);
@@ -195,7 +223,7 @@ namespace TalvoDor.SmartGlyc.Controllers
                         WindowString = lang.DinnerAfter;
 
                     // 睡覺
-                    else if (Time >= int.Parse(_User.NightStartTime.Replace(":", "")) && Time <= int.Parse(_User.NightEndTime.Replace(":", "")))
+                    else if (TimeSlot.Contains(Time, _User.NightStartTime, _User.NightEndTime))
                         WindowString = lang.SleepBeforce;
 
                     // 建立表格
@@ -288,7 +316,7 @@ namespace TalvoDor.SmartGlyc.Controllers
                         WindowString = lang.DinnerAfter;
 
                     // 睡覺
-                    else if (Time >= int.Parse(_User.NightStartTime.Replace(":", "")) && Time <= int.Parse(_User.NightEndTime.Replace(":", "")))
+                    else if (TimeSlot.Contains(Time, _User.NightStartTime, _User.NightEndTime))
                         WindowString = lang.SleepBeforce;
 
                     // 表格資料
@@ -312,7 +340,7 @@ namespace TalvoDor.SmartGlyc.Controllers
         public byte[] ConvertSvgToPng(string svgString, int width, int height)
         {
             // 轉換 SVG 成 SKPicture
-            var svg = new SKSvg();
+            using var svg = new SKSvg();
             svg.FromSvg(svgString);
             var picture = svg.Picture;
             
@@ -440,6 +468,10 @@ namespace TalvoDor.SmartGlyc.Controllers
         [Authorize] // jwt 限制
         public IActionResult AddLogs([FromQuery] int id, RequestAddLog request)
         {
+            if (!OwnsPatient(id))
+            {
+                return NotFound("error");
+            }
 
             // 取得系統設定檔
             SystemConfig systemConfig = ConfigDBConnection.Query<SystemConfig>("SELECT * FROM \"system_config\"").FirstOrDefault();
@@ -455,7 +487,7 @@ namespace TalvoDor.SmartGlyc.Controllers
             if (data.Any(r => r.Year == newTime.Year && r.Month == newTime.Month && r.Day == newTime.Day && r.Houre == newTime.Hour && r.Minute == newTime.Minute))
             {
                 // 返回已經存在
-                return NotFound("error");
+                return Conflict("error");
             }
 
             // 建立基礎資訊
@@ -485,6 +517,10 @@ namespace TalvoDor.SmartGlyc.Controllers
 
             // 取得指定病患指定資料
             PatientsMeterData data = ConfigDBConnection.Query<PatientsMeterData>("SELECT * FROM patients_meter_data WHERE \"patient\" = ? AND \"id\" = ?", id, request.ID).FirstOrDefault();
+            if (data == null || !OwnsPatient(id))
+            {
+                return NotFound("error");
+            }
 
             DateTime newTime = DateTime.Parse(request.Datetime);
 
@@ -510,6 +546,10 @@ namespace TalvoDor.SmartGlyc.Controllers
 
             // 取得指定病患指定資料
             var Data = ConfigDBConnection.Query<PatientsMeterData>("SELECT * FROM patients_meter_data WHERE \"id\" = ?", id).FirstOrDefault();
+            if (Data == null || !OwnsPatient(Data.Patient))
+            {
+                return NotFound("error");
+            }
 
             ConfigDBConnection.Delete(Data);
 

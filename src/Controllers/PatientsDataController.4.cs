@@ -35,6 +35,10 @@ namespace TalvoDor.SmartGlyc.Controllers
         [HttpGet("ByDateRange/{patientID}/{queryMode}/{queryDays}/{startDate}/{endDate}/{tags}")]
         public async Task<IActionResult> Get_PatientsData(string patientID, string queryMode, int queryDays, string startDate, string endDate, string tags,string unit_title = "mg/dL")
         {
+            if (!OwnsPatient(patientID))
+            {
+                return NotFound("找不到病患");
+            }
             try
             {
 				// 初始化共用參數
@@ -176,8 +180,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                             }
                             foreach (var _item in src)
                             {
-                                if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", "")) && _Request.Tags.Contains("breakfast_beforce"))
+                                if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.BreakfastBeforeStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.BreakfastBeforeEndTime.Replace(":", "")))
                                 {
+                                    if (!_Request.Tags.Contains("breakfast_beforce"))
+                                        continue;
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Id + "");
                                     var _fmt1 = "";
                                     if (_SysConfig.DateFormat == "US")
@@ -225,8 +231,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                                     //備註
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Note);
                                 }
-                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", "")) && _Request.Tags.Contains("breakfast_after"))
+                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.BreakfastAfterStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.BreakfastAfterEndTime.Replace(":", "")))
                                 {
+                                    if (!_Request.Tags.Contains("breakfast_after"))
+                                        continue;
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Id + "");
                                     var _fmt1 = "";
                                     if (_SysConfig.DateFormat == "US")
@@ -275,8 +283,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                                     //備註
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Note);
                                 }
-                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.LunchBeforeEndTime.Replace(":", "")) && _Request.Tags.Contains("lunch_beforce"))
+                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.LunchBeforeStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.LunchBeforeEndTime.Replace(":", "")))
                                 {
+                                    if (!_Request.Tags.Contains("lunch_beforce"))
+                                        continue;
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Id + "");
                                     //測量時間
                                     var _fmt1 = "";
@@ -327,8 +337,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Note);
 
                                 }
-                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.LunchAfterEndTime.Replace(":", "")) && _Request.Tags.Contains("lunch_after"))
+                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.LunchAfterStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.LunchAfterEndTime.Replace(":", "")))
                                 {
+                                    if (!_Request.Tags.Contains("lunch_after"))
+                                        continue;
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Id + "");
                                     //測量時間
                                     var _fmt1 = "";
@@ -378,8 +390,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                                     //備註
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Note);
                                 }
-                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", "")) && _Request.Tags.Contains("dinner_beforce"))
+                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.DinnerBeforeStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.DinnerBeforeEndTime.Replace(":", "")))
                                 {
+                                    if (!_Request.Tags.Contains("dinner_beforce"))
+                                        continue;
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Id + "");
                                     //測量時間
                                     var _fmt1 = "";
@@ -431,8 +445,10 @@ namespace TalvoDor.SmartGlyc.Controllers
 
 
                                 }
-                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.DinnerAfterEndTime.Replace(":", "")) && _Request.Tags.Contains("dinner_after"))
+                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.DinnerAfterStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.DinnerAfterEndTime.Replace(":", "")))
                                 {
+                                    if (!_Request.Tags.Contains("dinner_after"))
+                                        continue;
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Id + "");
                                     //測量時間
                                     var _fmt1 = "";
@@ -482,8 +498,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                                     //備註
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Note);
                                 }
-                                else if (int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) >= int.Parse(_User.NightStartTime.Replace(":", "")) && int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")) <= int.Parse(_User.NightEndTime.Replace(":", "")) && _Request.Tags.Contains("sleep"))
+                                else if (TimeSlot.Contains(int.Parse(_item.Houre.ToString("00") + _item.Minute.ToString("00")), _User.NightStartTime, _User.NightEndTime))
                                 {
+                                    if (!_Request.Tags.Contains("sleep"))
+                                        continue;
                                     table.Cell().Border(1, Unit.Point).BorderColor(Colors.Grey.Lighten1).Padding(5).Text(_item.Id + "");
                                     //測量時間
                                     var _fmt1 = "";
@@ -594,12 +612,13 @@ namespace TalvoDor.SmartGlyc.Controllers
                 document.GeneratePdf(temp_file);
                 await Task.Delay(3000);
                 var file_content = System.IO.File.ReadAllBytes(temp_file);
+                System.IO.File.Delete(temp_file);
                 return File(file_content!, "application/pdf");
             }
             catch (Exception ex)
             {
                 LogManager.Error(ex.Message + "\n" + ex.StackTrace);
-                return StatusCode(404, new ValidateErrorResponse("ERROR", new List<string> { ex.Message }));
+                return StatusCode(500, new ValidateErrorResponse("ERROR", new List<string> { ex.Message }));
             }
         } 
         #endregion

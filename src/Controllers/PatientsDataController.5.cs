@@ -68,13 +68,13 @@ namespace TalvoDor.SmartGlyc.Controllers
                         if (patientFromDevice != null)
                         {
                             var PatientId = patientFromDevice.Id;
-                            foreach (var d in data)
+                            foreach (var d in data.Where(x => x.PatientId == string.Empty))
                                 d.PatientId = PatientId;
                         }
                     }
                     catch (Exception)
                     {
-
+                        throw;
                     }
                 }
                 catch
@@ -89,7 +89,7 @@ namespace TalvoDor.SmartGlyc.Controllers
             {
                 Result = SaveBulkDataResponse.ResultOptions.OK,
                 Message = $"Data saved {data.Count}",
-                IsOK = await Database.SaveBulkMeterData(data) && await Database.UpdatePatientBloodGlucoseAVG(data.First().PatientId)
+                IsOK = await Database.SaveBulkMeterData(data) && (data.Count == 0 || await Database.UpdatePatientBloodGlucoseAVG(data.First().PatientId))
             };
         }
 

@@ -43,46 +43,60 @@ namespace TalvoDor.SmartGlyc.Controllers
                 double maxLimit;
                 double minLimit;
                 // Slots are tried in this order and the first match wins, so overlapping slot
-                // times favour the earlier slot. A slot whose tag was not requested falls through
-                // to later slots, even if the time lies inside it.
-                if (time >= ToTime(_User.BreakfastBeforeStartTime) && time <= ToTime(_User.BreakfastBeforeEndTime) && _Request.Tags.Contains("breakfast_beforce"))
+                // times favour the earlier slot. A reading inside a slot whose tag was not
+                // requested is left out; the night slot may run across midnight.
+                if (time >= ToTime(_User.BreakfastBeforeStartTime) && time <= ToTime(_User.BreakfastBeforeEndTime))
                 {
+                    if (!_Request.Tags.Contains("breakfast_beforce"))
+                        continue;
                     label = lang.BreakfastBeforce;
                     maxLimit = _User.BreakfastBeforeMaxLimit;
                     minLimit = _User.BreakfastBeforeMinLimit;
                 }
-                else if (time >= ToTime(_User.BreakfastAfterStartTime) && time <= ToTime(_User.BreakfastAfterEndTime) && _Request.Tags.Contains("breakfast_after"))
+                else if (time >= ToTime(_User.BreakfastAfterStartTime) && time <= ToTime(_User.BreakfastAfterEndTime))
                 {
+                    if (!_Request.Tags.Contains("breakfast_after"))
+                        continue;
                     label = lang.BreakfastAfter;
                     maxLimit = _User.BreakfastAfterMaxLimit;
                     minLimit = _User.BreakfastAfterMinLimit;
                 }
-                else if (time >= ToTime(_User.LunchBeforeStartTime) && time <= ToTime(_User.LunchBeforeEndTime) && _Request.Tags.Contains("lunch_beforce"))
+                else if (time >= ToTime(_User.LunchBeforeStartTime) && time <= ToTime(_User.LunchBeforeEndTime))
                 {
+                    if (!_Request.Tags.Contains("lunch_beforce"))
+                        continue;
                     label = lang.LunchBeforce;
                     maxLimit = _User.LunchBeforeMaxLimit;
                     minLimit = _User.LunchBeforeMinLimit;
                 }
-                else if (time >= ToTime(_User.LunchAfterStartTime) && time <= ToTime(_User.LunchAfterEndTime) && _Request.Tags.Contains("lunch_after"))
+                else if (time >= ToTime(_User.LunchAfterStartTime) && time <= ToTime(_User.LunchAfterEndTime))
                 {
+                    if (!_Request.Tags.Contains("lunch_after"))
+                        continue;
                     label = lang.LunchAfter;
                     maxLimit = _User.LunchAfterMaxLimit;
                     minLimit = _User.LunchAfterMinLimit;
                 }
-                else if (time >= ToTime(_User.DinnerBeforeStartTime) && time <= ToTime(_User.DinnerBeforeEndTime) && _Request.Tags.Contains("dinner_beforce"))
+                else if (time >= ToTime(_User.DinnerBeforeStartTime) && time <= ToTime(_User.DinnerBeforeEndTime))
                 {
+                    if (!_Request.Tags.Contains("dinner_beforce"))
+                        continue;
                     label = lang.DinnerBeforce;
                     maxLimit = _User.DinnerBeforeMaxLimit;
                     minLimit = _User.DinnerBeforeMinLimit;
                 }
-                else if (time >= ToTime(_User.DinnerAfterStartTime) && time <= ToTime(_User.DinnerAfterEndTime) && _Request.Tags.Contains("dinner_after"))
+                else if (time >= ToTime(_User.DinnerAfterStartTime) && time <= ToTime(_User.DinnerAfterEndTime))
                 {
+                    if (!_Request.Tags.Contains("dinner_after"))
+                        continue;
                     label = lang.DinnerAfter;
                     maxLimit = _User.DinnerAfterMaxLimit;
                     minLimit = _User.DinnerAfterMinLimit;
                 }
-                else if (time >= ToTime(_User.NightStartTime) && time <= ToTime(_User.NightEndTime) && _Request.Tags.Contains("sleep"))
+                else if (TimeSlot.Contains(time, _User.NightStartTime, _User.NightEndTime))
                 {
+                    if (!_Request.Tags.Contains("sleep"))
+                        continue;
                     label = lang.SleepBeforce;
                     maxLimit = _User.NightMaxLimit;
                     minLimit = _User.NightMinLimit;

@@ -36,6 +36,14 @@ namespace TalvoDor.SmartGlyc.Controllers
             _logger = logger;
         }
 
+        // 登入者的帳號 id
+        private int? CallerId() => SQLiteUtlis.ConfigDBConnection
+            .Query<User>("SELECT * FROM \"user\" WHERE username = ?", User.Identity?.Name).FirstOrDefault()?.Id;
+
+        // 病患存在且由登入者建立
+        private bool OwnsPatient(object? id) => SQLiteUtlis.ConfigDBConnection
+            .Query<Patients>("SELECT * FROM \"patients\" WHERE id = ? AND \"create\" = ?", id, CallerId()).Any();
+
         [HttpGet("all")]
         public IActionResult GetAllPatientsData()
         {
@@ -70,8 +78,12 @@ namespace TalvoDor.SmartGlyc.Controllers
             if (id != null)
             {
                 var user = SQLiteUtlis.ConfigDBConnection
-                    .Query<Patients>("SELECT * FROM \"patients\" WHERE id = ?", id)
+                    .Query<Patients>("SELECT * FROM \"patients\" WHERE id = ? AND \"create\" = ?", id, CallerId())
                     .FirstOrDefault();
+                if (user == null)
+                {
+                    return NotFound("查詢不到該病患");
+                }
                 var SysConfig = SQLiteUtlis.ConfigDBConnection.Query<SystemConfig>("SELECT * FROM \"system_config\"").FirstOrDefault();
                 if(SysConfig!.Unit != user!.ConfigUnit)
                 {
@@ -95,7 +107,7 @@ namespace TalvoDor.SmartGlyc.Controllers
                 }
                 return Ok(user);
             }
-            var patientsData = SQLiteUtlis.ConfigDBConnection.Query<Patients>("SELECT * FROM \"patients\"");
+            var patientsData = SQLiteUtlis.ConfigDBConnection.Query<Patients>("SELECT * FROM \"patients\" WHERE \"create\" = ?", CallerId());
             return Ok(patientsData);
         }
 
@@ -105,8 +117,12 @@ namespace TalvoDor.SmartGlyc.Controllers
             if (id != null)
             {
                 var user = SQLiteUtlis.ConfigDBConnection
-                    .Query<Patients>("SELECT * FROM \"patients\" WHERE id = ?", id)
+                    .Query<Patients>("SELECT * FROM \"patients\" WHERE id = ? AND \"create\" = ?", id, CallerId())
                     .FirstOrDefault();
+                if (user == null)
+                {
+                    return NotFound("查詢不到該病患");
+                }
                 var userImages = SQLiteUtlis.ConfigDBConnection
                     .Query<PatientsMeterData>("SELECT * FROM \"patients_meter_data\" WHERE patient = ?", id);
                 SQLiteUtlis.ConfigDBConnection.Delete(user!);
@@ -194,8 +210,12 @@ namespace TalvoDor.SmartGlyc.Controllers
                 var authenticatedUsers = SQLiteUtlis.ConfigDBConnection
                     .Query<User>("SELECT * FROM \"user\" WHERE username = ?", authenticatedUsername).FirstOrDefault();
                 var user = SQLiteUtlis.ConfigDBConnection
-                .Query<Patients>("SELECT * FROM \"patients\" WHERE id = ?", id)
+                .Query<Patients>("SELECT * FROM \"patients\" WHERE id = ? AND \"create\" = ?", id, authenticatedUsers?.Id)
                 .FirstOrDefault();
+                if (user == null)
+                {
+                    return NotFound("找不到病患");
+                }
                 var SysConfig = SQLiteUtlis.ConfigDBConnection.Query<SystemConfig>("SELECT * FROM \"system_config\"").FirstOrDefault();
                 Patients patientsData = new Patients();
                 var allPatients = SQLiteUtlis.ConfigDBConnection.Query<Patients>("SELECT * FROM \"patients\"");

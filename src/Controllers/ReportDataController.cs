@@ -33,9 +33,9 @@ namespace TalvoDor.SmartGlyc.Controllers
 
         /// <summary>
         /// Builds one report for the caller from their readings. Each reading is put into the first
-        /// meal or night window that contains its time and whose tag was requested. Each reading is
-        /// then checked against that window's limits. Readings that fall into no requested window
-        /// go to NoFlag, but only when "no_flag" is requested.
+        /// meal or night window that contains its time, and kept only if that window's tag was
+        /// requested. Each reading is then checked against that window's limits. Readings that
+        /// fall into no window go to NoFlag, but only when "no_flag" is requested.
         /// </summary>
         [HttpPost]
         [Microsoft.AspNetCore.Authorization.Authorize]
@@ -48,6 +48,8 @@ namespace TalvoDor.SmartGlyc.Controllers
             // Only the first system_config row is used. Its Unit is the unit every value in the
             // report is converted to.
             var SystemConfig = ConfigDBConnection.Query<SystemConfig>("SELECT * FROM \"system_config\"").FirstOrDefault();
+            // The limits are compared with readings converted to the system unit.
+            user.ConvertLimits(SystemConfig.Unit);
             ReportDTO report = new ReportDTO
             {
                 BreakfastBeforceData = new List<ReportDataDTO>(),
@@ -100,11 +102,12 @@ namespace TalvoDor.SmartGlyc.Controllers
                     int currtTimePoint = int.Parse((meterData.Houre.ToString("00") + meterData.Minute.ToString("00")));
                     // The windows are tested in this fixed order and the first match wins. A
                     // reading in an overlapping window goes to whichever window comes first. If a
-                    // window's tag is not requested, its readings fall through to later windows
-                    // and then to NoFlag. Bounds are inclusive at both ends, and start must not be
-                    // greater than end.
-                    if (currtTimePoint >= int.Parse(user.BreakfastBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.BreakfastBeforeEndTime.Replace(":", "")) && requestReport.Tags.Contains("breakfast_beforce"))
+                    // window's tag is not requested, its readings are left out. Bounds are
+                    // inclusive at both ends; the night window may run across midnight.
+                    if (currtTimePoint >= int.Parse(user.BreakfastBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.BreakfastBeforeEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("breakfast_beforce"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}";
@@ -145,8 +148,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     }
 
 
-                    else if (currtTimePoint >= int.Parse(user.BreakfastAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.BreakfastAfterEndTime.Replace(":", "")) && requestReport.Tags.Contains("breakfast_after"))
+                    else if (currtTimePoint >= int.Parse(user.BreakfastAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.BreakfastAfterEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("breakfast_after"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         // This and the other windows add ":00" seconds to the time, while
@@ -180,8 +185,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     }
 
 
-                    else if (currtTimePoint >= int.Parse(user.LunchBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.LunchBeforeEndTime.Replace(":", "")) && requestReport.Tags.Contains("lunch_beforce"))
+                    else if (currtTimePoint >= int.Parse(user.LunchBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.LunchBeforeEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("lunch_beforce"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -214,8 +221,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     }
 
 
-                    else if (currtTimePoint >= int.Parse(user.LunchAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.LunchAfterEndTime.Replace(":", "")) && requestReport.Tags.Contains("lunch_after"))
+                    else if (currtTimePoint >= int.Parse(user.LunchAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.LunchAfterEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("lunch_after"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -247,8 +256,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         report.LunchAfterData.Add(reportdata);
                     }
 
-                    else if (currtTimePoint >= int.Parse(user.DinnerBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.DinnerBeforeEndTime.Replace(":", "")) && requestReport.Tags.Contains("dinner_beforce"))
+                    else if (currtTimePoint >= int.Parse(user.DinnerBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.DinnerBeforeEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("dinner_beforce"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -280,8 +291,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         report.DinnerBeforceData.Add(reportdata);
                     }
 
-                    else if (currtTimePoint >= int.Parse(user.DinnerAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.DinnerAfterEndTime.Replace(":", "")) && requestReport.Tags.Contains("dinner_after"))
+                    else if (currtTimePoint >= int.Parse(user.DinnerAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.DinnerAfterEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("dinner_after"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -313,8 +326,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         report.DinnerAfterData.Add(reportdata);
                     }
 
-                    else if (currtTimePoint >= int.Parse(user.NightStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.NightEndTime.Replace(":", "")) && requestReport.Tags.Contains("sleep"))
+                    else if (TimeSlot.Contains(currtTimePoint, user.NightStartTime, user.NightEndTime))
                     {
+                        if (!requestReport.Tags.Contains("sleep"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -399,8 +414,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                 {
 
                     int currtTimePoint = int.Parse((meterData.Houre.ToString("00") + meterData.Minute.ToString("00")));
-                    if (currtTimePoint >= int.Parse(user.BreakfastBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.BreakfastBeforeEndTime.Replace(":", "")) && requestReport.Tags.Contains("breakfast_beforce"))
+                    if (currtTimePoint >= int.Parse(user.BreakfastBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.BreakfastBeforeEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("breakfast_beforce"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}";
@@ -432,8 +449,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     }
 
 
-                    else if (currtTimePoint >= int.Parse(user.BreakfastAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.BreakfastAfterEndTime.Replace(":", "")) && requestReport.Tags.Contains("breakfast_after"))
+                    else if (currtTimePoint >= int.Parse(user.BreakfastAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.BreakfastAfterEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("breakfast_after"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -463,8 +482,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         reportdata.Settings = $"{user.BreakfastAfterMinLimit}~{user.BreakfastAfterMaxLimit}";
                         report.BreakfastAfterData.Add(reportdata);
                     }
-                    else if (currtTimePoint >= int.Parse(user.LunchBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.LunchBeforeEndTime.Replace(":", "")) && requestReport.Tags.Contains("lunch_beforce"))
+                    else if (currtTimePoint >= int.Parse(user.LunchBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.LunchBeforeEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("lunch_beforce"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -497,8 +518,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                     }
 
 
-                    else if (currtTimePoint >= int.Parse(user.LunchAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.LunchAfterEndTime.Replace(":", "")) && requestReport.Tags.Contains("lunch_after"))
+                    else if (currtTimePoint >= int.Parse(user.LunchAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.LunchAfterEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("lunch_after"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -529,8 +552,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         report.LunchAfterData.Add(reportdata);
                     }
 
-                    else if (currtTimePoint >= int.Parse(user.DinnerBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.DinnerBeforeEndTime.Replace(":", "")) && requestReport.Tags.Contains("dinner_beforce"))
+                    else if (currtTimePoint >= int.Parse(user.DinnerBeforeStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.DinnerBeforeEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("dinner_beforce"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -562,8 +587,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         report.DinnerBeforceData.Add(reportdata);
                     }
 
-                    else if (currtTimePoint >= int.Parse(user.DinnerAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.DinnerAfterEndTime.Replace(":", "")) && requestReport.Tags.Contains("dinner_after"))
+                    else if (currtTimePoint >= int.Parse(user.DinnerAfterStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.DinnerAfterEndTime.Replace(":", "")))
                     {
+                        if (!requestReport.Tags.Contains("dinner_after"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -594,8 +621,10 @@ namespace TalvoDor.SmartGlyc.Controllers
                         report.DinnerAfterData.Add(reportdata);
                     }
 
-                    else if (currtTimePoint >= int.Parse(user.NightStartTime.Replace(":", "")) && currtTimePoint <= int.Parse(user.NightEndTime.Replace(":", "")) && requestReport.Tags.Contains("sleep"))
+                    else if (TimeSlot.Contains(currtTimePoint, user.NightStartTime, user.NightEndTime))
                     {
+                        if (!requestReport.Tags.Contains("sleep"))
+                            continue;
                         var reportdata = new ReportDataDTO();
                         reportdata.ID = meterData.Id;
                         reportdata.Datetime = $"{meterData.Year}-{meterData.Month}-{meterData.Day} {meterData.Houre.ToString("00")}:{meterData.Minute.ToString("00")}:00";
@@ -735,8 +764,8 @@ namespace TalvoDor.SmartGlyc.Controllers
                     A1C = 0,
                 };
             }
-            // Chart bounds are the OverRange limits, converted from the user's configured unit to
-            // the system unit. The per-reading limits above are compared without this conversion.
+            // Chart bounds are the OverRange limits, already converted to the system unit like the
+            // per-reading limits above.
             report.ChartLimits = new ReportChartLimits
             {
                 Hight = UnitConverter.Converter(SystemConfig.Unit, user.ConfigUnit, user.OverRangeMaxLimit),
@@ -763,10 +792,10 @@ namespace TalvoDor.SmartGlyc.Controllers
             MeterData meterData = new MeterData();
             var newTime = DateTime.Parse(request.Datetime);
             // Only one reading is allowed per user per minute. A second reading at the same minute
-            // is refused with 404 "error" and nothing is inserted.
+            // is refused with 409 "error" and nothing is inserted.
             if (result.Any(r => r.Year == newTime.Year && r.Month == newTime.Month && r.Day == newTime.Day && r.Houre == newTime.Hour && r.Minute == newTime.Minute))
             {
-                return NotFound("error");
+                return Conflict("error");
             }
             meterData.Year = newTime.Year;
             meterData.Month = newTime.Month;
@@ -800,6 +829,10 @@ namespace TalvoDor.SmartGlyc.Controllers
             // The id is matched together with the user id, so a reading owned by another user is
             // not found.
             var meterData = ConfigDBConnection.Query<MeterData>("SELECT * FROM meter_data WHERE \"user\" = ? AND \"id\" = ?", user.Id, request.ID).FirstOrDefault();
+            if (meterData == null)
+            {
+                return NotFound("error");
+            }
             var newTime = DateTime.Parse(request.Datetime);
             meterData.Year = newTime.Year;
             meterData.Month = newTime.Month;

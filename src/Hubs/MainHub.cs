@@ -90,10 +90,11 @@ namespace TalvoDor.SmartGlyc.Hubs
 
                         // 提取 Result
                         var taskType = taskResult.GetType();
-                        if (taskType.IsGenericType) // 只有泛型 Task<T> 才有 Result
+                        if (methodDelegate.Method.ReturnType.IsGenericType) // 只有宣告為泛型 Task<T> 才有 Result
                         {
                             return taskType.GetProperty(nameof(Task<object>.Result))?.GetValue(taskResult);
                         }
+                        return null;
                     }
 
                     // 如果是同步方法，直接返回 result

@@ -62,7 +62,7 @@ namespace TalvoDor.SmartGlyc.Services
             return PatientsMeterData_GetData(patientId, start, end).Select(d =>
             {
                 int time = d.Houre * 100 + d.Minute;
-                var slot = slots.First(s => time >= int.Parse(s.Start.Replace(":", "")) && time <= int.Parse(s.End.Replace(":", "")));
+                var slot = slots.First(s => TimeSlot.Contains(time, s.Start, s.End));
                 var result = new ReportDataDTO { ID = d.Id, Datetime = d.ReadingDateTimeString, Unit = unit, Flag = slot.Flag, Note = d.Note, Settings = $"{slot.Min}~{slot.Max}" };
                 if (SystemValue(d, unit) is double value)
                 {

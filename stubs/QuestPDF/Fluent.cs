@@ -24,8 +24,7 @@ public static class GenerateExtensions
 
     public static void GeneratePdf(this IDocument document, string filePath)
     {
-        using var file = File.Create(filePath);
-        Renderer.Render(document, file);
+        File.WriteAllBytes(filePath, document.GeneratePdf());
     }
 
     public static byte[] GeneratePdf(this IDocument document)

@@ -29,7 +29,7 @@ namespace TalvoDor.SmartGlyc.Tests
                 BreakfastBefore = Slot("06:00", "08:00", 70, 100), BreakfastAfter = Slot("08:01", "10:00", 70, 140),
                 LunchBefore = Slot("11:00", "12:00", 70, 100), LunchAfter = Slot("12:01", "14:00", 70, 140),
                 DinnerBefore = Slot("17:00", "18:00", 70, 100), DinnerAfter = Slot("18:01", "20:00", 70, 140),
-                Bedtime = Slot("21:00", "23:00", 70, 120),
+                Bedtime = Slot("22:00", "06:00", 70, 120),
             },
             BloodSugarSettings = new { LowerLimit = 60, UpperLimit = 180 },
         };
@@ -67,7 +67,7 @@ namespace TalvoDor.SmartGlyc.Tests
 
             await Is(OK, "POST", "ReportData/addLog", new { Datetime = "2024-05-06 07:30:00", Value = 110, Notes = "n", Unit = "mg/dL" });
             // Same minute, other seconds: refused, nothing added.
-            await Is(NotFound, "POST", "ReportData/addLog", new { Datetime = "2024-05-06 07:30:45", Value = 120, Notes = "n", Unit = "mg/dL" });
+            await Is(Conflict, "POST", "ReportData/addLog", new { Datetime = "2024-05-06 07:30:45", Value = 120, Notes = "n", Unit = "mg/dL" });
             var reading = Assert.Single(Readings());
             Assert.Equal(("110", 7, 30), (reading.Value, reading.Houre, reading.Minute));
 
@@ -84,16 +84,17 @@ namespace TalvoDor.SmartGlyc.Tests
         {
             _client = await _fixture.SignIn("h6-report");
             await Is(OK, "POST", "Information", Information("h6-report"));
-            foreach (var (when, value, unit) in new[] { (At(0, "07:00"), 150.0, "mg/dL"), (At(0, "11:30"), 5.0, "mmol/L"), (At(0, "09:00"), 50, "mg/dL"), (At(10, "07:00"), 100, "mg/dL") })
+            foreach (var (when, value, unit) in new[] { (At(0, "07:00"), 150.0, "mg/dL"), (At(0, "11:30"), 5.0, "mmol/L"), (At(0, "15:00"), 50, "mg/dL"), (At(0, "09:00"), 120, "mg/dL"), (At(0, "23:30"), 100, "mg/dL"), (At(10, "07:00"), 100, "mg/dL") })
             {
                 await Is(OK, "POST", "ReportData/addLog", new { Datetime = when, Value = value, Unit = unit });
             }
-            // 09:00 lies in BreakfastAfter, whose tag is not asked for, so it falls to NoFlag. Readings
-            // without notes and "past" without dates are what a client sends.
+            // 15:00 lies in no slot, so it is NoFlag; 09:00 and 23:30 lie in slots whose tags are not
+            // asked for, so they are left out. Readings without notes and "past" without dates are
+            // what a client sends.
             string[] tags = { "breakfast_beforce", "lunch_beforce", "no_flag" };
             var past = await Json(await _client.PostAsJsonAsync("ReportData", new { QueryMode = "past", QueryDays = 3, Tags = tags }));
-            string Row(string slot) => string.Join(" ", past[slot]!.AsArray().Select(r => $"{r!["value"]} {r["status"]} {r["settings"]}"));
-            Assert.Equal(("150 TooHigh 70~100", "90 Normal 70~100", "50 TooLow 60~180", ""), (Row("breakfastBeforceData"), Row("lunchBeforceData"), Row("noFlagData"), Row("breakfastAfterData")));
+            string Row(JsonNode report, string slot) => string.Join(" ", report[slot]!.AsArray().Select(r => $"{r!["value"]} {r["status"]} {r["settings"]}"));
+            Assert.Equal(("150 TooHigh 70~100", "90 Normal 70~100", "50 TooLow 60~180", "", ""), (Row(past, "breakfastBeforceData"), Row(past, "lunchBeforceData"), Row(past, "noFlagData"), Row(past, "breakfastAfterData"), Row(past, "sleepBeforceData")));
             Assert.Equal("""{"detectionsCount":3,"detectionsCountOfDay":3,"average":97,"standardDeviation":41.1,"a1C":5}""", past["statistics"]!.ToJsonString());
             Assert.Equal("""{"hight":33.33,"low":33.33,"normal":33.33}""", past["distribution"]!.ToJsonString());
             Assert.Equal(("""{"hight":180,"low":60}""", "mg/dL"), (past["chartLimits"]!.ToJsonString(), (string)past["unit"]!));
@@ -101,6 +102,18 @@ namespace TalvoDor.SmartGlyc.Tests
             var range = await Json(await _client.PostAsJsonAsync("ReportData", new { QueryMode = "range", StartDate = At(12, "00:00"), EndDate = At(8, "00:00"), Tags = tags }));
             Assert.Equal("Normal", (string)Assert.Single(range["breakfastBeforceData"]!.AsArray())!["status"]!);
             Assert.Equal(1, (int)range["statistics"]!["detectionsCount"]!);
+
+            // The night slot runs across midnight; limits kept in mg/dL are judged in the system unit.
+            ConfigDBConnection.Query<SystemConfig>("UPDATE system_config SET unit = 'mmol/L'");
+            try
+            {
+                var night = await Json(await _client.PostAsJsonAsync("ReportData", new { QueryMode = "past", QueryDays = 3, Tags = new[] { "sleep" } }));
+                Assert.Equal("5.6 Normal 3.9~6.7", Row(night, "sleepBeforceData"));
+            }
+            finally
+            {
+                ConfigDBConnection.Query<SystemConfig>("UPDATE system_config SET unit = 'mg/dL'");
+            }
         }
 
         [Fact]
@@ -136,6 +149,15 @@ namespace TalvoDor.SmartGlyc.Tests
             }
 
             await Is(OK, "POST", $"PatientsData/addLog?id={id}", new { Datetime = At(0, "07:00"), Value = 99, Notes = "", Unit = "mg/dL" });
+
+            // Another doctor neither sees nor deletes them.
+            var doctor = _client;
+            _client = await _fixture.SignIn("h6-doctor-other", admin: true);
+            await Is(NotFound, "GET", $"PatientsData/patients_data?id={id}");
+            Assert.Empty((await Get("PatientsData/patients_data")).AsArray());
+            await Is(NotFound, "DELETE", $"PatientsData/patients?id={id}");
+            _client = doctor;
+
             await Is(OK, "DELETE", $"PatientsData/patients?id={id}");
             Assert.Empty(ConfigDBConnection.Query<PatientsMeterData>("SELECT * FROM patients_meter_data WHERE patient = ?", id));
             Assert.Equal(new[] { "h6-pat-b" }, Names(await Get("PatientsData/all")));
@@ -150,7 +172,7 @@ namespace TalvoDor.SmartGlyc.Tests
             List<PatientsMeterData> Readings() => ConfigDBConnection.Query<PatientsMeterData>("SELECT * FROM patients_meter_data WHERE patient = ?", id);
 
             await Is(OK, "POST", $"PatientsData/addLog?id={id}", new { Datetime = "2024-05-06 07:30", Value = 110, Notes = "n", Unit = "mg/dL" });
-            await Is(NotFound, "POST", $"PatientsData/addLog?id={id}", new { Datetime = "2024-05-06 07:30:10", Value = 120, Notes = "n", Unit = "mg/dL" });
+            await Is(Conflict, "POST", $"PatientsData/addLog?id={id}", new { Datetime = "2024-05-06 07:30:10", Value = 120, Notes = "n", Unit = "mg/dL" });
             var reading = Assert.Single(Readings());
 
             await Is(OK, "PUT", $"PatientsData/updateLog?id={id}", new { ID = reading.Id, Datetime = "2024-05-06 21:05", Value = 130, Note = "m", Unit = "mg/dL" });

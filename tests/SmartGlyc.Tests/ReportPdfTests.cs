@@ -19,11 +19,11 @@ namespace TalvoDor.SmartGlyc.Tests
 
         private static object Slot(string start, string end) => new { StartTime = start, EndTime = end, LowerLimit = 70, UpperLimit = 180 };
 
-        // Breakfast 06:00-10:00, lunch 11:00-14:00, dinner 17:00-20:00, sleep 21:00-23:00; range 70-180.
+        // Breakfast 06:00-10:00, lunch 11:00-14:00, dinner 17:00-20:00, sleep 22:00-05:00; range 70-180.
         private static object Information(string name) => new
         {
             Name = name, BirthDate = "1980-02-01", Email = "e@x", DiabetesType = "diabetic2", Case = "MRN-" + name, Height = 170, Weight = 70, DailyMeasurements = 4, DailyExercise = 30,
-            MealSettings = new { BreakfastBefore = Slot("06:00", "08:00"), BreakfastAfter = Slot("08:01", "10:00"), LunchBefore = Slot("11:00", "12:00"), LunchAfter = Slot("12:01", "14:00"), DinnerBefore = Slot("17:00", "18:00"), DinnerAfter = Slot("18:01", "20:00"), Bedtime = Slot("21:00", "23:00") },
+            MealSettings = new { BreakfastBefore = Slot("06:00", "08:00"), BreakfastAfter = Slot("08:01", "10:00"), LunchBefore = Slot("11:00", "12:00"), LunchAfter = Slot("12:01", "14:00"), DinnerBefore = Slot("17:00", "18:00"), DinnerAfter = Slot("18:01", "20:00"), Bedtime = Slot("22:00", "05:00") },
             BloodSugarSettings = new { LowerLimit = 70, UpperLimit = 180 }
         };
 
@@ -34,8 +34,8 @@ namespace TalvoDor.SmartGlyc.Tests
             Distribution = new { Hight = 33.3, Low = 33.3, Normal = 33.4 }
         };
 
-        // 07:00 low, 09:00 in range, 12:30 high, 15:00 in no slot.
-        private static readonly (string Time, int Value)[] Readings = { ("2024-03-05 07:00", 65), ("2024-03-05 09:00", 120), ("2024-03-06 12:30", 200), ("2024-03-07 15:00", 143) };
+        // 07:00 low, 09:00 in range, 12:30 high, 15:00 in no slot, 23:30 at night.
+        private static readonly (string Time, int Value)[] Readings = { ("2024-03-05 07:00", 65), ("2024-03-05 09:00", 120), ("2024-03-06 12:30", 200), ("2024-03-07 15:00", 143), ("2024-03-06 23:30", 150) };
 
         private static async Task<UglyToad.PdfPig.PdfDocument> Pdf(HttpResponseMessage response)
         {
@@ -62,17 +62,16 @@ namespace TalvoDor.SmartGlyc.Tests
         public async Task DiabetesReport_ListsTheTaggedReadingsWithSlotAndRangeColour()
         {
             var client = await UserWithReadings("h3drc");
-            using var pdf = await Pdf(await client.PostAsJsonAsync("DiabetesReport/generate-diabetes-report", Report("en-US", "breakfast_beforce", "breakfast_after", "lunch_after")));
+            using var pdf = await Pdf(await client.PostAsJsonAsync("DiabetesReport/generate-diabetes-report", Report("en-US", "breakfast_beforce", "lunch_after", "sleep", "no_flag")));
             var text = Text(pdf);
             Assert.Contains("Name：h3drc", text);
             Assert.Contains("03/05/2024~03/07/2024", text);
             Assert.Contains("128.3mg/dL", text);
             // Each row is No., date, glucose, (insulin), slot, (carb), note, (meter); the time and
-            // the slot's second word wrap onto a second line.
-            Assert.Contains("12024/3/565Beforen07:00Breakfast2", text);
-            Assert.Contains("22024/3/5120Aftern09:00Breakfast3", text);
-            Assert.Contains("32024/3/6200Aftern12:30Lunch", text);
-            Assert.DoesNotContain("15:00", text);
+            // the slot's second word wrap onto a second line. 09:00 lies in the unchosen slot after
+            // breakfast; 23:30 in the night slot across midnight.
+            Assert.Contains("12024/3/565Beforen07:00Breakfast22024/3/6200Aftern12:30Lunch32024/3/7143NoFlagn15:0042024/3/6150Beforen23:30Sleep", text);
+            Assert.DoesNotContain("09:00", text);
             Assert.Contains($"1of{pdf.NumberOfPages}", text);
 
             // The glucose cell is red outside the user's 70-180 range and green inside it.
@@ -84,7 +83,7 @@ namespace TalvoDor.SmartGlyc.Tests
                 return path.FillColor!.ToRGBValues().ToString();
             }
             Assert.Equal(Fill("65"), Fill("200"));
-            Assert.NotEqual(Fill("65"), Fill("120"));
+            Assert.NotEqual(Fill("65"), Fill("143"));
         }
 
         [Fact]
@@ -99,16 +98,14 @@ namespace TalvoDor.SmartGlyc.Tests
                 (await client.PostAsJsonAsync($"PatientsData/addLog?id={id}", new { Datetime = time, Value = value, Notes = "n", Unit = "mg/dL" })).EnsureSuccessStatusCode();
             }
 
-            using var pdf = await Pdf(await client.PostAsJsonAsync($"PatientsData/patients_report?id={id}", Report("en-US", "breakfast_beforce", "lunch_after")));
+            using var pdf = await Pdf(await client.PostAsJsonAsync($"PatientsData/patients_report?id={id}", Report("en-US", "breakfast_beforce", "lunch_after", "sleep", "no_flag")));
             var text = Text(pdf);
             Assert.Contains("MedicalRecordNumber：", text);
             Assert.Contains("MRN-h3patient", text);
             Assert.Contains("Name：h3patient", text);
             Assert.Contains("No.DateTimeValueUnitFlag", text);
-            Assert.Contains("12024/3/507:0065mg/dLBeforeBreakfast2", text);
-            Assert.Contains("22024/3/612:30200mg/dLAfterLunch", text);
+            Assert.Contains("12024/3/507:0065mg/dLBeforeBreakfast22024/3/612:30200mg/dLAfterLunch32024/3/715:00143mg/dLNoFlag42024/3/623:30150mg/dLBeforeSleep", text);
             Assert.DoesNotContain("09:00", text);
-            Assert.DoesNotContain("15:00", text);
 
             var missing = await client.PostAsJsonAsync("PatientsData/patients_report?id=999999", Report("en-US", "no_flag"));
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);

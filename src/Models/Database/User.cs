@@ -1,4 +1,5 @@
 using SQLite;
+using TalvoDor.SmartGlyc.BasicUtlis;
 
 namespace TalvoDor.SmartGlyc.Models.Database
 {
@@ -132,5 +133,31 @@ namespace TalvoDor.SmartGlyc.Models.Database
         /// </summary>
         [Column("config_past")]
         public string ConfigPast { get; set; }
+
+        /// <summary>
+        /// Expresses the stored limits in the given unit, so that they compare with readings
+        /// converted to it.
+        /// </summary>
+        public void ConvertLimits(string unit)
+        {
+            double C(double value) => UnitConverter.Converter(unit, ConfigUnit, value);
+            BreakfastBeforeMinLimit = C(BreakfastBeforeMinLimit);
+            BreakfastBeforeMaxLimit = C(BreakfastBeforeMaxLimit);
+            BreakfastAfterMinLimit = C(BreakfastAfterMinLimit);
+            BreakfastAfterMaxLimit = C(BreakfastAfterMaxLimit);
+            LunchBeforeMinLimit = C(LunchBeforeMinLimit);
+            LunchBeforeMaxLimit = C(LunchBeforeMaxLimit);
+            LunchAfterMinLimit = C(LunchAfterMinLimit);
+            LunchAfterMaxLimit = C(LunchAfterMaxLimit);
+            DinnerBeforeMinLimit = C(DinnerBeforeMinLimit);
+            DinnerBeforeMaxLimit = C(DinnerBeforeMaxLimit);
+            DinnerAfterMinLimit = C(DinnerAfterMinLimit);
+            DinnerAfterMaxLimit = C(DinnerAfterMaxLimit);
+            NightMinLimit = C(NightMinLimit);
+            NightMaxLimit = C(NightMaxLimit);
+            OverRangeMinLimit = C(OverRangeMinLimit);
+            OverRangeMaxLimit = C(OverRangeMaxLimit);
+            ConfigUnit = unit;
+        }
     }
 }
